@@ -279,15 +279,14 @@ namespace UpdaterLib
         /// <returns>Key/value pair of the line</returns>
         private KeyValuePair<string, string> GetKeyValuePair(string line)
         {
-            // Split line into key/value
-            var lines = line.Split('=');
+            // Split line into key/value at the first '=', so a value may contain '='
+            var lines = line.Split(new[] { '=' }, 2);
 
             // Remove '=' sign out of the key value
             lines[0] = lines[0].Replace("=", "");
 
-            // Only the text before the first '=' becomes the key and only the text up to the
-            // second '=' becomes the value, so a value containing '=' is cut short. A line with no
-            // '=' has a single part, and reading the second part throws IndexOutOfRangeException.
+            // A line with no '=' has a single part, and reading the second part throws
+            // IndexOutOfRangeException.
             return new KeyValuePair<string, string>(lines[0], lines[1]);
         }
 
