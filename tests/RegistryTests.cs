@@ -28,13 +28,12 @@ namespace Tests
             File.Delete(_ini);
         }
 
-        private RegistryKey AddProduct(string name, string updater, string ini)
+        private void AddProduct(string name, string updater, string ini)
         {
             var key = Registry.LocalMachine.CreateSubKey(_vendor + name);
             key.SetValue("Updater", updater);
             if (ini != null)
                 key.SetValue("INI", ini);
-            return key;
         }
 
         [Fact]
