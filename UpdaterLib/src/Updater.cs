@@ -27,8 +27,7 @@ namespace UpdaterLib
         public bool CheckForRegistryKey(string registryKey)
         {
             // The opened key is not disposed. It is used only to test whether it exists.
-            var key = Registry.LocalMachine.OpenSubKey(registryKey);
-            return key != null;
+            return Registry.LocalMachine.OpenSubKey(registryKey) != null;
         }
 
         /// <summary>
@@ -299,9 +298,7 @@ namespace UpdaterLib
         {
             // The pairs are written in the dictionary's enumeration order, and no check is made
             // for '=' or line breaks inside keys or values.
-            List<string> list = dictionary.Select(pair => $"{pair.Key}={pair.Value}").ToList();
-
-            return list;
+            return dictionary.Select(pair => $"{pair.Key}={pair.Value}").ToList();
         }
     }
 }
