@@ -279,14 +279,14 @@ namespace UpdaterLib
         private KeyValuePair<string, string> GetKeyValuePair(string line)
         {
             // Split line into key/value at the first '=', so a value may contain '='
-            var lines = line.Split(new[] { '=' }, 2);
+            var parts = line.Split(new[] { '=' }, 2);
 
             // Remove '=' sign out of the key value
-            lines[0] = lines[0].Replace("=", "");
+            parts[0] = parts[0].Replace("=", "");
 
             // A line with no '=' has a single part, and reading the second part throws
             // IndexOutOfRangeException.
-            return new KeyValuePair<string, string>(lines[0], lines[1]);
+            return new KeyValuePair<string, string>(parts[0], parts[1]);
         }
 
         /// <summary>
