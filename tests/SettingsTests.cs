@@ -42,9 +42,6 @@ namespace Tests
             Assert.Equal(string.Empty, _updater.GetValueFromKey("Absent", _file));
             Assert.Null(_updater.GetValueFromKey("", _file));
             Assert.Null(_updater.GetValueFromKey("URL", ""));
-
-            File.AppendAllLines(_file, new[] { "no equals sign" });
-            Assert.Empty(_updater.LoadSettingsFile(_file));
         }
 
         [Fact]
@@ -59,6 +56,10 @@ namespace Tests
 
             Assert.True(_updater.RemoveKeyFromSettings("A", _file));
             Assert.Equal(new[] { "[General]", "B=3" }, File.ReadAllLines(_file));
+
+            File.AppendAllLines(_file, new[] { "no equals sign", "B=4" });
+            Assert.True(_updater.AddKeyValueToSettings("C", "5", _file));
+            Assert.Equal(new[] { "[General]", "B=3", "C=5" }, File.ReadAllLines(_file));
         }
 
         [Fact]

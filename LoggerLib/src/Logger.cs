@@ -63,6 +63,12 @@ namespace LoggerLib
         /// </summary>
         public void Setup()
         {
+            // The root is shared by the whole process, so only the first Logger adds the appender
+            if (_log != null)
+            {
+                return;
+            }
+
             var hierarchy = (Hierarchy)LogManager.GetRepository();
 
             var patternLayout = new PatternLayout

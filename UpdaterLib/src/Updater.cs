@@ -129,9 +129,8 @@ namespace UpdaterLib
                 {
                     string fileContent = File.ReadAllText(fullpath);
 
-                    // Any exception here, including a duplicate key or a line with no '=', is
-                    // swallowed, and the caller gets an empty dictionary as if the file did not
-                    // exist.
+                    // Any exception here, such as a file that cannot be read, is swallowed, and the
+                    // caller gets an empty dictionary as if the file did not exist.
                     dictionary = ConvertStringToSettings(fileContent);
                 }
             }
@@ -180,7 +179,7 @@ namespace UpdaterLib
         /// <returns>Flag if action was successful</returns>
         public bool SetValueInSettings(string key, string value, string filepath)
         {
-            // An empty result also comes back when the file is missing or cannot be parsed, so the
+            // An empty result also comes back when the file is missing or cannot be read, so the
             // method returns false without writing anything.
             Dictionary<string, string> dict = LoadSettingsFile(filepath);
 
@@ -256,19 +255,20 @@ namespace UpdaterLib
         /// <returns>Key/value pair of the string</returns>
         private Dictionary<string, string> ConvertStringToSettings(string text)
         {
-            // Lines are split on Environment.NewLine only, so a file saved with bare "\n" endings
-            // reads as one line. Blank lines and the "[General]" header are dropped before
-            // parsing.
-            return text.Split(new[] { Environment.NewLine }, StringSplitOptions.None)
+            // Lines end in "\r\n" or a bare "\n". Blank lines, the "[General]" header and other
+            // lines with no '=' are dropped before parsing.
+            return text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None)
 
                 // Remove lines that aren't valid keys
-                .Where(str => str != "[General]" && str != string.Empty)
+                .Where(str => str != "[General]" && str.Contains("="))
 
                 // Convert each line to a KeyValuePair<string, string>
                 .Select(str => GetKeyValuePair(str))
 
-                // Convert linq query into a Dictionary<string, string>
-                .ToDictionary(pair => pair.Key, pair => pair.Value);
+                // Convert linq query into a Dictionary<string, string>, where the first of
+                // duplicate keys counts
+                .GroupBy(pair => pair.Key)
+                .ToDictionary(group => group.Key, group => group.First().Value);
         }
 
         /// <summary>
@@ -284,8 +284,6 @@ namespace UpdaterLib
             // Remove '=' sign out of the key value
             parts[0] = parts[0].Replace("=", "");
 
-            // A line with no '=' has a single part, and reading the second part throws
-            // IndexOutOfRangeException.
             return new KeyValuePair<string, string>(parts[0], parts[1]);
         }
 
